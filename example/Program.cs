@@ -45,14 +45,16 @@ public static class Program
             var text = intro.textComponent.text ?? "";
             if (text.Length > typed) Console.Write(text.Substring(typed));
             typed = text.Length;
-            // A page that changed by itself is shown once a frame has run on it, its objects started.
+            // A page that changed by itself is shown once a frame has run on it, its objects started;
+            // typed lines wait until then, so that their numbers are those of the screen shown.
             if (changed) Console.Write(Screen());
             changed = Pages() != shown;
             shown = Pages();
-            if (lines.TryTake(out var line, 33))
+            if (changed) Thread.Sleep(33);
+            else if (lines.TryTake(out var line, 33))
             {
                 Console.Write(Handle(line) + Screen());
-                (shown, changed) = (Pages(), false);
+                shown = Pages();
             }
         }
         return 0;

@@ -48,8 +48,8 @@ public static class Program
             // A page that changed by itself is shown once a frame has run on it, its objects started;
             // typed lines wait until then, so that their numbers are those of the screen shown.
             if (changed) Console.Write(Screen());
-            changed = Pages() != shown;
-            shown = Pages();
+            var now = Pages();
+            (changed, shown) = (now != shown, now);
             if (changed) Thread.Sleep(33);
             else if (lines.TryTake(out var line, 33))
             {

@@ -35,7 +35,11 @@ public class GameTests
         return Program.Screen();
     }
 
-    static ThrallObject Offered() => GameManager.LoadThrallObjects().Single(t => Program.Screen().Contains("\n" + Intro(t) + "\n"));
+    static ThrallObject Offered()
+    {
+        var screen = Program.Screen();
+        return GameManager.LoadThrallObjects().Single(t => screen.Contains("\n" + Intro(t) + "\n"));
+    }
 
     static string Intro(ThrallObject t) => $"{t.name}, {t.age} ({(t.isGirlie ? "F" : "M")})";
 

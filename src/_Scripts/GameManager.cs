@@ -12,7 +12,7 @@ public class GameManager : MonoBehaviour
 
     public AudioSource[] audioSources;
 
-    public List<ThrallObject> thrallls = new List<ThrallObject>();
+    public List<ThrallObject> thralls = new List<ThrallObject>();
     float matchesMade = 0;
     float matchesLeft = 14;
     float suspicion;
@@ -75,12 +75,12 @@ public class GameManager : MonoBehaviour
 
     void Start()
     {
-        thrallls = LoadThrallObjects();
+        thralls = LoadThrallObjects();
 
-        if (thrallls.Count > 0)
+        if (thralls.Count > 0)
         {
-            int randomIndex = Random.Range(0, thrallls.Count);
-            currentThrall = thrallls[randomIndex];
+            int randomIndex = Random.Range(0, thralls.Count);
+            currentThrall = thralls[randomIndex];
             AssignThrall(currentThrall);
         }
         else
@@ -179,16 +179,16 @@ public class GameManager : MonoBehaviour
 
         matchedThralls.Add(currentThrall);
 
-        thrallls.Remove(currentThrall);
+        thralls.Remove(currentThrall);
 
         GameObject icon = Instantiate(iconPrefab, charGrid);
         ThrallManager iconControl = icon.GetComponent<ThrallManager>();
         iconControl.thrall = currentThrall;
 
-        if (thrallls.Count > 0)
+        if (thralls.Count > 0)
         {
-            int randomIndex = Random.Range(0, thrallls.Count);
-            currentThrall = thrallls[randomIndex];
+            int randomIndex = Random.Range(0, thralls.Count);
+            currentThrall = thralls[randomIndex];
             AssignThrall(currentThrall);
             DisplayPage(0);
         }
@@ -213,12 +213,12 @@ public class GameManager : MonoBehaviour
         matchesLeft--;
         matchesLeftDisplay.text = matchesLeft.ToString();
 
-        thrallls.Remove(currentThrall);
+        thralls.Remove(currentThrall);
 
-        if (thrallls.Count > 0)
+        if (thralls.Count > 0)
         {
-            int randomIndex = Random.Range(0, thrallls.Count);
-            currentThrall = thrallls[randomIndex];
+            int randomIndex = Random.Range(0, thralls.Count);
+            currentThrall = thralls[randomIndex];
             AssignThrall(currentThrall);
         }
         else

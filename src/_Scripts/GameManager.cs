@@ -248,14 +248,14 @@ public class GameManager : MonoBehaviour
     {
         currentThrall = thrall;
 
-        string age = " (F)";
+        string gender = " (F)";
 
         if (currentThrall.isGirlie == false)
         {
-            age = " (M)";
+            gender = " (M)";
         }
 
-        introDisplay.text = thrall.name + ", " + thrall.age.ToString() + age;
+        introDisplay.text = thrall.name + ", " + thrall.age.ToString() + gender;
         bioDisplay.text = thrall.thrallBio;
         rankDisplay.text = "RomculRating: " + thrall.romculrating.ToString();
         passiveDisplay.text = "Every 00:30, " + thrall.passiveInfo;

@@ -21,15 +21,15 @@ public class ThrallManager : MonoBehaviour
 
     public void ShowThrallDetails()
     {
-        string age = " (F)";
+        string gender = " (F)";
 
         if (thrall.isGirlie == false)
         {
-            age = " (M)";
+            gender = " (M)";
         }
 
         GameManager.Instance.GetThrallPortrait().sprite = thrall.characterPortrait;
-        GameManager.Instance.GetThrallNameDisplay().text = thrall.name + ", " + thrall.age.ToString() + age;
+        GameManager.Instance.GetThrallNameDisplay().text = thrall.name + ", " + thrall.age.ToString() + gender;
         GameManager.Instance.GetThrallPassiveDisplay().text = "Passive:\nEvery 00:30, " + thrall.passiveInfo;
     }
 }

@@ -139,8 +139,8 @@ public class ThrallObject : ScriptableObject
 
     public void ChancePassive()
     {
-        float DecreaseChance = Random.Range(0, 4);
-        if (DecreaseChance == 0)
+        float decreaseChance = Random.Range(0, 4);
+        if (decreaseChance == 0)
         {
             GameManager.Instance.eventLog.text = GameManager.Instance.eventLog.text + thrallName + " decreased ranking\n";
             DecreaseRating();

@@ -43,7 +43,7 @@ public class GameManager : MonoBehaviour
     [Header("DatingCanv UI")]
     [SerializeField] TextMeshProUGUI datingNameDisplay;
     [SerializeField] TextMeshProUGUI datingQuestionDisplay;
-    [SerializeField] UnityEngine.UI.Image datingThrallPortrait;
+    [SerializeField] Image datingThrallPortrait;
 
     [Header("Ending UI")]
     [SerializeField] TextMeshProUGUI resultDisplay;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using static ThrallObject;
 
 [CreateAssetMenu(fileName = "NewThralls", menuName = "Characters/Thrall")]
 public class ThrallObject : ScriptableObject
